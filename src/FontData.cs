@@ -85,6 +85,7 @@ public class FontData : ScriptableObject
 	/// </summary>
 	public class Glyph
 	{
+		[XmlAttribute]
 		public char Character;
 		public Rect uv;
 		public Rect vert;
