@@ -105,14 +105,21 @@ namespace UnityEngine
 			Engine.gameObjects.Add(this);
 		}
 
-		/// <summary>
-		/// Awake, then OnEnable, run as the component is added.
-		/// </summary>
 		public T AddComponent<T>() where T : Component, new()
+		{
+			return AddComponent<T>(null);
+		}
+
+		/// <summary>
+		/// As a scene loads a component: the inspector values are set, then Awake and OnEnable run.
+		/// </summary>
+		public T AddComponent<T>(Action<T> inspector) where T : Component, new()
 		{
 			T component = new T();
 			component.gameObject = this;
 			component.name = name;
+			if (inspector != null)
+				inspector(component);
 			components.Add(component);
 			Engine.Send(component, "Awake");
 			Engine.Send(component, "OnEnable");
