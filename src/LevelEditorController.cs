@@ -538,7 +538,7 @@ public class LevelEditorController : MonoBehaviour {
         this.guiRect.width = Screen.width - 20;
         this.guiRect.height = 50;
 
-        if(this.guiRect.Contains(Input.mousePosition))
+        if(this.guiRect.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y)))
         {
             selectedElement = null;
         }

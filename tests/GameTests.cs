@@ -24,9 +24,7 @@ public class GameTests
 	/// </summary>
 	private void start(int playerLevel, bool debugAds = false)
 	{
-		Screen.SetResolution(1024, 768, false);
-		foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
-			Input.SetKey(key, false);
+		Setup.ResetInput();
 		for (int l = 1; l <= 5; l++)
 			PlayerData.SaveCrystalsForLevel(l, 0, 0);
 		PlayerData.SetPlayerLevel(playerLevel);
@@ -143,7 +141,7 @@ public class GameTests
 		startRun(1);
 		run("touch 900 300", "untouch");
 		Assert.Equal(PlayerState.Jumping, player.state);
-		run("wait 1", "touch 100 300", "untouch");
+		run("wait 1", "touch 100 300");
 		Assert.Equal(PlayerState.Sliding, player.state);
 	}
 

@@ -40,9 +40,20 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>
+		/// The rect's centre on the screen, in pixels with y up as Input.mousePosition.
+		/// </summary>
+		private static string at(Rect position)
+		{
+			Vector2 centre = new Vector2(position.x + position.width / 2, position.y + position.height / 2);
+			if (clips.Count > 0)
+				centre = centre + new Vector2(clips.Peek().x, clips.Peek().y) - offsets.Peek();
+			return " at " + (int)centre.x + " " + (int)(Screen.height - centre.y);
+		}
+
 		public static void Label(Rect position, string text)
 		{
-			Drawn.Add("label: " + text);
+			Drawn.Add("label: " + text + at(position));
 		}
 
 		public static void Box(Rect position, string text)
@@ -54,7 +65,7 @@ namespace UnityEngine
 		/// </summary>
 		public static bool Button(Rect position, string text)
 		{
-			Drawn.Add("button: " + text);
+			Drawn.Add("button: " + text + at(position));
 			Vector2 local;
 			return Input.GetMouseButtonDown(0) && localMouse(out local) && position.Contains(local);
 		}
