@@ -18,6 +18,7 @@ public class GameTests
 	private BoulderLogic boulder { get { return game.Scene.GetComponent<BoulderLogic>(); } }
 	private LevelLogic level { get { return game.Scene.GetComponent<LevelLogic>(); } }
 	private LevelRenderer view { get { return game.Scene.GetComponent<LevelRenderer>(); } }
+	private string levelEnd;
 
 	/// <summary>
 	/// A player who has reached playerLevel, with no crystals saved.
@@ -29,6 +30,7 @@ public class GameTests
 			PlayerData.SaveCrystalsForLevel(l, 0, 0);
 		PlayerData.SetPlayerLevel(playerLevel);
 		game = new Commands(Scenes.Game(debugAds), output);
+		game.Scene.GetComponent<GameController>().OnLevelEnd += (id, goal, final) => levelEnd = id + " " + goal + " " + final;
 		game.Frame();
 	}
 
@@ -100,6 +102,8 @@ public class GameTests
 	public void ALevelCountsDownThenTheHeroRunsInAndTheChaseStarts()
 	{
 		start(2);
+		float fps = 0;
+		game.Scene.GetComponent<GameController>().OnFpsSampleAvailable += (sender, sample) => fps = sample;
 		run(levelButton(1));
 		Assert.Equal(GuiState.LevelStart, gui.State);
 		Assert.Contains("\"3\"", show());
@@ -115,6 +119,7 @@ public class GameTests
 		Assert.Equal(BoulderState.Roll, boulder.state);
 		Assert.InRange(player.position.x, 1.8f, 3.5f);
 		Assert.Contains("\"2 m / 44 m\"", show());
+		Assert.Equal(60, fps, 0);
 	}
 
 	[Fact]
@@ -164,6 +169,7 @@ public class GameTests
 		runTo(16f);
 		Assert.Equal(PlayerState.Dead, player.state);
 		Assert.Equal(BoulderState.RollAway, boulder.state);
+		Assert.Equal("1 False False", levelEnd);
 		run("wait 2");
 		Assert.Equal(GuiState.LevelDeath, gui.State);
 		Assert.Contains("\"Overrun by the boulder\"", show());
@@ -221,6 +227,7 @@ public class GameTests
 		Assert.Contains("\"Level 2 unlocked\"", screen);
 		Assert.Contains("GoalArtifactImage [1]", screen);
 		Assert.Equal(2, PlayerData.PlayerLevel);
+		Assert.Equal("1 True False", levelEnd);
 		Assert.Equal(6, PlayerPrefs.GetInt("level1_collected"));
 		Assert.Equal(6, PlayerPrefs.GetInt("level1_total"));
 
@@ -273,6 +280,7 @@ public class GameTests
 		Assert.DoesNotContain("\"Retry\"", screen);
 		Assert.DoesNotContain("unlocked", screen);
 		Assert.Equal(6, PlayerData.PlayerLevel);
+		Assert.Equal("5 True True", levelEnd);
 
 		run("click 512 153");
 		Assert.Equal(GuiState.Outro, gui.State);

@@ -51,10 +51,12 @@ public class Commands
 				Wait(number(args[0]));
 				return;
 			case "click":
+			case "rightclick":
+				int button = words[0] == "click" ? 0 : 1;
 				Input.mousePosition = new Vector3(number(args[0]), number(args[1]), 0);
-				Input.SetMouseButton(0, true);
+				Input.SetMouseButton(button, true);
 				Frame();
-				Input.SetMouseButton(0, false);
+				Input.SetMouseButton(button, false);
 				break;
 			case "move":
 				Input.mousePosition = new Vector3(number(args[0]), number(args[1]), 0);
@@ -65,12 +67,6 @@ public class Commands
 				break;
 			case "up":
 				Input.SetMouseButton(0, false);
-				break;
-			case "rightclick":
-				Input.mousePosition = new Vector3(number(args[0]), number(args[1]), 0);
-				Input.SetMouseButton(1, true);
-				Frame();
-				Input.SetMouseButton(1, false);
 				break;
 			case "press":
 				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0]), true);
