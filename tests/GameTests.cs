@@ -254,7 +254,7 @@ public class GameTests
 		start(2);
 		PlayerData.SaveCrystalsForLevel(1, 3, 6);
 		finishLevel1();
-		Assert.True((bool)typeof(GameGuiManager).GetField("levelCrystalsImproved", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gui));
+		Assert.Equal(1, blinks());
 		Assert.Equal(6, PlayerData.GetCollectedCrystalsForLevel(1));
 
 		run("click 757 176", "wait 5.05");
@@ -264,6 +264,17 @@ public class GameTests
 		Assert.Equal(6, PlayerData.GetCollectedCrystalsForLevel(1));
 		Assert.Equal(2, PlayerData.PlayerLevel);
 		Assert.DoesNotContain("unlocked", show());
+		Assert.Equal(0, blinks());
+	}
+
+	/// <summary>
+	/// How often the goal screen's crystals show in one of two looks half a second apart.
+	/// </summary>
+	private int blinks()
+	{
+		bool first = show().Contains("GoalCrystalsText");
+		run("wait 0.5");
+		return first == show().Contains("GoalCrystalsText") ? 0 : 1;
 	}
 
 	[Fact]
