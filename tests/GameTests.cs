@@ -81,7 +81,6 @@ public class GameTests
 	{
 		start(2);
 		PlayerData.SaveCrystalsForLevel(1, 4, 6);
-		run("click 10 10");
 		Assert.Equal(GuiState.LevelSelection, gui.State);
 		gui.ShowLevelSelectionGui();
 		string screen = show();
@@ -211,7 +210,7 @@ public class GameTests
 		runTo(44f);
 		run("wait 2");
 		// No death after the goal, though the floor ends at 60.
-		Assert.True(player.state == PlayerState.Running, show());
+		Assert.Equal(PlayerState.Running, player.state);
 		Assert.True(player.position.x > 60);
 	}
 
@@ -376,9 +375,8 @@ public class GameTests
 		runTo(14.5f);
 		run("tap A");
 		runTo(19f);
-		Assert.True(player.state == PlayerState.Running, show());
+		Assert.Equal(PlayerState.Running, player.state);
 
-		run("click 0 0");
 		start(4);
 		startRun(4);
 		runTo(17f);
