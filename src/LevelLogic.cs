@@ -296,7 +296,7 @@ public class LevelLogic : MonoBehaviour
 					continue;
 				}
 			
-				for (int lrdy = 0; lrdy < lref.Element.spanY; lrdy++)
+				for (int lrdy = 0; lrdy < (dy < 7 ? lref.Element.spanY : 1); lrdy++)
 				{
 					for (int lrdx = 0; lrdx < lref.Element.spanX; lrdx++)
 					{

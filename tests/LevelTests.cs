@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -103,19 +104,24 @@ public class LevelTests
 		LevelLogic level = NewLevel(10);
 		level.SetElement(Niveau.Floor, 5, LevelElement.Get("Floor Wide"));
 		level.SetItem(6, LevelElement.Get("Crystal"), 1);
+		// The wall, 3 rows high on the background plane, must not spread into the item row.
+		level.SetElement(Niveau.Background, 2, LevelElement.Get("Wall"));
+		level.SetItem(2, LevelElement.Get("Crystal"), 0);
+		System.Func<string> items = () => string.Join(" ", Enumerable.Range(0, level.Length)
+			.Select(x => level.GetElementReference(Niveau.Item, x)).Where(r => r != null).Select(r => r.StartX + " " + r.Element.name));
 
 		level.InsertColumns(2, 3);
 		Assert.Equal(13, level.Length);
 		Assert.Null(level.GetElementReference(Niveau.Floor, 5));
 		Assert.Equal(8, level.GetElementReference(Niveau.Floor, 9).StartX);
-		Assert.Equal(9, level.GetElementReference(Niveau.Item, 9).StartX);
+		Assert.Equal("5 Crystal 9 Crystal", items());
 
 		// Deleting a column that the wide floor covers removes it whole.
 		level.DeleteColumns(9, 1);
 		Assert.Equal(12, level.Length);
 		Assert.Null(level.GetElementReference(Niveau.Floor, 8));
 		Assert.Null(level.GetElementReference(Niveau.Floor, 9));
-		Assert.Null(level.GetElementReference(Niveau.Item, 9));
+		Assert.Equal("5 Crystal", items());
 	}
 
 	[Fact]
