@@ -19,6 +19,7 @@ public class GameController : MonoBehaviour
 	private int levelId;
 	private int collectedCrystals;
 	private float lastValidProgress;
+	private bool chaseRunning;
 	private int fpsFrames;
 	private float fpsTime;
 
@@ -52,11 +53,8 @@ public class GameController : MonoBehaviour
 
 	void Update()
 	{
-		if (gui.State == GuiState.Level)
-		{
-			gui.SetLevelProgress(player.position.x, level.Goal);
-			gui.SetLevelCrystalCount(collectedCrystals, level.TotalCrystals);
-		}
+		if (gui.State == GuiState.Level && chaseRunning)
+			updateLevelHud();
 
 		fpsFrames++;
 		fpsTime += Time.deltaTime;
@@ -76,8 +74,19 @@ public class GameController : MonoBehaviour
 		player.Reset(true);
 		boulder.Reset();
 		collectedCrystals = 0;
+		gui.SetLevelProgress(0, level.Goal);
+		gui.SetLevelCrystalCount(0, level.TotalCrystals);
 		gui.ShowLevelStartGui(PlayerData.GetCollectedCrystalsForLevel(id), level.TotalCrystals);
 		StartCoroutine(levelStartCoroutine());
+	}
+
+	/// <summary>
+	/// The HUD counts while the chase runs and stands still from death or goal on.
+	/// </summary>
+	private void updateLevelHud()
+	{
+		gui.SetLevelProgress(player.position.x, level.Goal);
+		gui.SetLevelCrystalCount(collectedCrystals, level.TotalCrystals);
 	}
 
 	/// <summary>
@@ -100,6 +109,7 @@ public class GameController : MonoBehaviour
 
 		player.Run();
 		boulder.Roll();
+		chaseRunning = true;
 	}
 
 	private void gui_OnTutorialFinished(object sender, EventArgs e)
@@ -149,6 +159,8 @@ public class GameController : MonoBehaviour
 
 	private void player_OnDeath(PlayerLogic sender, PlayerDeathType type)
 	{
+		updateLevelHud();
+		chaseRunning = false;
 		boulder.RollAway();
 		if (OnLevelEnd != null)
 			OnLevelEnd(levelId, false, levelId == LevelLogic.LevelCount);
@@ -167,6 +179,8 @@ public class GameController : MonoBehaviour
 	/// </summary>
 	private void player_OnGoal(object sender, EventArgs e)
 	{
+		updateLevelHud();
+		chaseRunning = false;
 		boulder.Rollout();
 
 		int total = level.TotalCrystals;

@@ -113,6 +113,8 @@ public class GameTests
 		Assert.Equal(GuiState.Level, gui.State);
 		Assert.Equal(PlayerState.Intro, player.state);
 		Assert.Equal(BoulderState.RollIn, boulder.state);
+		Assert.Contains("\"0 m / 44 m\"", show());
+		Assert.Contains("\"  0 / 6\"", show());
 		run("wait 2");
 		Assert.Equal(PlayerState.Running, player.state);
 		Assert.Equal(BoulderState.Roll, boulder.state);
@@ -191,12 +193,19 @@ public class GameTests
 		run("tap S");
 		runTo(31.6f);
 		Assert.Equal(PlayerState.Falling, player.state);
-		run("wait 2.5");
+		run("wait 1");
+		Assert.Equal(PlayerState.Dead, player.state);
+		Assert.Contains("\"33 m / 44 m\"", show());
+		run("wait 1.5");
 		Assert.Equal(GuiState.LevelDeath, gui.State);
 		Assert.Contains("\"You fell\"", show());
 		Assert.Contains("\"You ran 31 m of 44 m\"", show());
 		run("click 757 176");
 		Assert.Equal(GuiState.LevelSelection, gui.State);
+		// Nothing of the last run stays on the HUD of the next.
+		run(levelButton(1), "wait 3.1");
+		Assert.Contains("\"0 m / 44 m\"", show());
+		Assert.Contains("\"  0 / 6\"", show());
 	}
 
 	private void finishLevel1()
