@@ -325,6 +325,10 @@ public class GuiElement
             if (child.HandleMouseUp(btn, pos))
                 childHandled = true;
 
+        // A release anywhere ends the press, so a later release alone does not count as a click.
+        bool wasPressed = isPressed[btn];
+        isPressed[btn] = false;
+
         if (childHandled)
             return true;
 
@@ -336,9 +340,8 @@ public class GuiElement
 
             // OnClicked fires only when the press also started inside this element; a release
             // alone only raises OnMouseUp.
-            if (isPressed[btn])
+            if (wasPressed)
             {
-                isPressed[btn] = false;
                 if (OnClicked != null)
                     OnClicked(this, btn, localPos, false);
             }

@@ -25,11 +25,11 @@ public class GuiTests
 
 		page.HandleMouseDown(0, new Vector3(0.1f, 0.1f, 0));
 		page.HandleMouseUp(0, new Vector3(0.6f, 0.6f, 0));
-		Assert.Equal(new[] { "button" }, log);
+		Assert.Empty(log);
 
 		page.HandleMouseDown(0, new Vector3(0.6f, 0.6f, 0));
 		page.HandleMouseUp(0, new Vector3(0.65f, 0.65f, 0));
-		Assert.Equal(new[] { "button", "button" }, log);
+		Assert.Equal(new[] { "button" }, log);
 	}
 
 	[Fact]
