@@ -239,8 +239,6 @@ public class LevelRenderer : MonoBehaviour
         
 		transparentMaterial.mainTexture = textures[texIdx];
 		
-        GL.Begin (GL.QUADS);
-        
         int ix = 0;
         while (ix < TilesPerScreenWidth + 1)
         {
@@ -277,8 +275,6 @@ public class LevelRenderer : MonoBehaviour
             
             ix = drawX + le.spanX;
         }
-        
-        GL.End ();
     }
     
     private void drawBoulder()
@@ -299,11 +295,10 @@ public class LevelRenderer : MonoBehaviour
 		// place.
 		GL.MultMatrix (Matrix4x4.TRS (position, Quaternion.identity, Vector3.one) * Matrix4x4.Scale (scale) * Matrix4x4.TRS (Vector3.zero, Quaternion.Euler (0, 0, angle), Vector3.one));
 		
-        GL.Begin(GL.QUADS);
-        
         for (int i = 0; i < transparentMaterial.passCount; i++)
         {
             transparentMaterial.SetPass(i);
+            GL.Begin(GL.QUADS);
             
             for (int j = 0; j < 4; j++)
             {
@@ -311,9 +306,8 @@ public class LevelRenderer : MonoBehaviour
                 GL.Color (Color.gray);
                 GL.Vertex(standardQuad[j]);
             }
+            GL.End();
         }
-
-        GL.End();
         
         GL.PopMatrix ();
     }
@@ -326,8 +320,6 @@ public class LevelRenderer : MonoBehaviour
         float fractionXScroll = sx / BackgroundFactor - logicaliXscroll;
         
 		opaqueMaterial.mainTexture = textures[texIdx];
-        
-        GL.Begin (GL.QUADS);
         
         int ix = 0;
         while (ix < Mathf.CeilToInt(TilesPerScreenWidth) + 1)
@@ -362,8 +354,6 @@ public class LevelRenderer : MonoBehaviour
             
             ix = drawX + le.spanX;
         }
-        
-        GL.End ();
     }
     
     private void drawForeground (int texIdx)
@@ -377,8 +367,6 @@ public class LevelRenderer : MonoBehaviour
 
         for (int j = 0; j < 7; j++)
         {
-            GL.Begin (GL.QUADS);
-            
             int ix = 0;
             while (ix < TilesPerScreenWidth + 1)
             {
@@ -419,8 +407,6 @@ public class LevelRenderer : MonoBehaviour
                 
                 ix = drawX + le.spanX;
             }
-            
-            GL.End ();
         }
     }
     
@@ -437,17 +423,15 @@ public class LevelRenderer : MonoBehaviour
 		
         float vertlx, vertrx, vertty, vertby;
         // Player sprites are centred on playerPosition.x.
-        float w = playerElement.spanX / 2;
+        float w = playerElement.spanX / 2f;
         vertlx = (playerPosition.x - scrollX - scrollXOffset - w) * TileWidth;
         vertrx = (playerPosition.x - scrollX - scrollXOffset + w) * TileWidth;
 
         vertty = 1 - (4 + playerPosition.y) * TileHeight;
         vertby = 1 - (4 + playerElement.spanY + playerPosition.y) * TileHeight;
 
-        GL.Begin (GL.QUADS);
         // Nudged in z so the player layers apart from the level tiles.
         drawQuad(vertlx, vertrx, vertty, vertby, texCoords, levelZ + 0.1f, transparentMaterial);
-        GL.End ();
     }
     
     private void drawQuad (float vertlx, float vertrx, float vertty, float vertby, Rect texCoords, float z, Material material)
@@ -455,6 +439,7 @@ public class LevelRenderer : MonoBehaviour
         for (int i = 0; i < material.passCount; i++)
         {
             material.SetPass(i);
+            GL.Begin (GL.QUADS);
         
             GL.TexCoord2 (texCoords.x, texCoords.y);
             GL.Color (Color.gray);
@@ -471,6 +456,7 @@ public class LevelRenderer : MonoBehaviour
             GL.TexCoord2 (texCoords.x, texCoords.y + texCoords.height);
             GL.Color (Color.gray);
             GL.Vertex3(vertlx, vertby, z);
+            GL.End ();
         }
     }
 }
