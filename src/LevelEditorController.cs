@@ -680,6 +680,7 @@ public class LevelEditorController : MonoBehaviour {
         {
             if (isInPlayMode)
             {
+                StopAllCoroutines();
                 player.state = PlayerState.Standing;
                 levelLogic.LoadLevelFromTempFile(tempLevelFile);
                 tempLevelFile = string.Empty;

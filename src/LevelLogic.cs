@@ -477,6 +477,12 @@ public class LevelLogic : MonoBehaviour
                 if (!levelElements.ContainsKey (ref_id) || levelElements[ref_id] == null)
                 {
                     Debug.LogWarning ("Unbekannte Id im Level!");
+                    // The cell is skipped; an item's height is read past so the data stays aligned.
+                    if (j == (int) Niveau.Item)
+                    {
+                        readPixelUShort (pixels, ref px);
+                    }
+                    continue;
                 }
                 LevelElement le = levelElements[ref_id];
 

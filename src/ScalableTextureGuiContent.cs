@@ -101,10 +101,10 @@ public class ScalableTextureGuiContent : TextureGuiContent
         GL.LoadOrtho();
         GL.MultMatrix(Container.Transform);
 
-        GL.Begin(GL.QUADS);
         for (int pass = 0; pass < BorderMaterial.passCount; ++pass)
         {
             BorderMaterial.SetPass(pass);
+            GL.Begin(GL.QUADS);
             // BORDER START
 
             drawQuad(0, 
@@ -197,15 +197,15 @@ public class ScalableTextureGuiContent : TextureGuiContent
                      1, 1 - BorderHeight,
                      RightBorderPosTex.x + offset, RightBorderPosTex.y + offset,
                      RightBorderPosTex.x - offset + BorderSizeTex, RightBorderPosTex.y - offset + BorderVerticalRepeatTex * restOfVertBorderRelHeight);
+            GL.End();
         }
-        GL.End();
 
-        // The fill goes in a second Begin/End block because it uses its own material and passes.
+        // The fill goes in its own Begin/End blocks because it uses its own material and passes.
         FillMaterial.mainTexture = Texture;
-        GL.Begin(GL.QUADS);
         for (int pass = 0; pass < FillMaterial.passCount; ++pass)
         {
             FillMaterial.SetPass(pass);
+            GL.Begin(GL.QUADS);
             // FILL START
 
             float nrOfHRepeatsFill = (1.0f - BorderWidth - BorderWidth) / FillHorizontalRepeat;
@@ -249,9 +249,8 @@ public class ScalableTextureGuiContent : TextureGuiContent
                          FillPosTex.x + offset, FillPosTex.y + offset,
                          FillPosTex.x - offset + FillHorizontalRepeatTex * restOfHorzRelWidth, FillPosTex.y - offset + FillVerticalRepeatTex * restOfRelHeight);
 
+            GL.End();
         }
-
-        GL.End();
     }
 
 }

@@ -199,10 +199,10 @@ public class TextGuiContent : GuiContent
 
         Dictionary<char, FontData.Glyph> charmap = FontData.GlyphMap;
 
-        GL.Begin(GL.QUADS);
         for (int pass = 0; pass < Font.material.passCount; ++pass)
         {
             Font.material.SetPass(pass);
+            GL.Begin(GL.QUADS);
 
             float yPos = textDrawBounds.y;
 
@@ -260,7 +260,7 @@ public class TextGuiContent : GuiContent
                 yPos -= FontData.Height * textYScale;
             }
 
+            GL.End();
         }
-        GL.End();
     }
 }

@@ -41,11 +41,11 @@ public class TextureGuiContent : GuiContent
         GL.LoadOrtho();
         GL.MultMatrix(Container.Transform);
 
-        GL.Begin(GL.QUADS);
-        // Vertices are emitted once per material pass inside a single GL.Begin/End block.
+        // Vertices are emitted once per material pass, each pass in its own GL.Begin/End block.
         for (int pass = 0; pass < BorderMaterial.passCount; ++pass)
         {
             BorderMaterial.SetPass(pass);
+            GL.Begin(GL.QUADS);
 
             for (int i = 0; i < 4; ++i)
             {
@@ -53,8 +53,8 @@ public class TextureGuiContent : GuiContent
                 GL.Color(Color.gray);
                 GL.Vertex(standardQuad[i]);
             }
+            GL.End();
         }
-        GL.End();
     }
 
 

@@ -106,9 +106,14 @@ namespace UnityEngine
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine co = new Coroutine { routine = routine };
+			Coroutine co = new Coroutine { routine = routine, owner = owner };
 			resume(co);
 			return co;
+		}
+
+		internal static void StopCoroutines(MonoBehaviour owner)
+		{
+			coroutines.RemoveAll(co => co.owner == owner);
 		}
 
 		/// <summary>

@@ -76,11 +76,17 @@ namespace UnityEngine
 		{
 			return Engine.StartCoroutine(this, routine);
 		}
+
+		public void StopAllCoroutines()
+		{
+			Engine.StopCoroutines(this);
+		}
 	}
 
 	public class Coroutine
 	{
 		internal IEnumerator routine;
+		internal MonoBehaviour owner;
 		internal int frame;
 		internal float resumeAt;
 	}
