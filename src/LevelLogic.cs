@@ -81,9 +81,9 @@ public class LevelLogic : MonoBehaviour
 	/// </summary>
 	public void SetLevelLength(int newLength)
 	{
-		LevelElementReference[,] newElements = new LevelElementReference[9, newLength];
+		LevelElementReference[,] newElements = new LevelElementReference[(int)Niveau.Count, newLength];
 	
-		for (int i = 0; i < 9; i++)
+		for (int i = 0; i < (int)Niveau.Count; i++)
 		{
 			for (int j = 0; j < Math.Min(length, newLength); j++)
 			{
@@ -134,13 +134,13 @@ public class LevelLogic : MonoBehaviour
 			
 			// Planes below 7 are tile planes, where elements span both axes and are clipped at the
 			// grid's 9 rows. The Item and PlaneCount planes span only horizontally.
-			if ((int)niveau < 7)
+			if ((int)niveau < (int)Niveau.PlaneCount)
 			{
 				for (int dy = 0; dy < le.spanY; dy++)
 				{
 					for (int dx = 0; dx < le.spanX; dx++)
 					{
-						if (dx + x < length && dy + (int)niveau < 9)
+						if (dx + x < length && dy + (int)niveau < (int)Niveau.Count)
 						{
 							elements[(int)niveau + dy, x + dx] = new LevelElementReference()
 							                                    {
@@ -185,13 +185,13 @@ public class LevelLogic : MonoBehaviour
         {
         	LevelElement le = lref.Element;
         
-			if ((int)niveau < 7)
+			if ((int)niveau < (int)Niveau.PlaneCount)
 			{
 				for (int dy = 0; dy < le.spanY; dy++)
 				{
 					for (int dx = 0; dx < le.spanX; dx++)
 					{
-						if (dx + x < length && dy + (int)niveau < 9)
+						if (dx + x < length && dy + (int)niveau < (int)Niveau.Count)
 						{
 							elements[(int)niveau + dy, x + dx] = null;
 						}
@@ -272,7 +272,7 @@ public class LevelLogic : MonoBehaviour
     /// </summary>
     void rebuildElementReferences()
     {
-		for (int dy = 0; dy < 9; dy++)
+		for (int dy = 0; dy < (int)Niveau.Count; dy++)
 		{
 			for (int dx = 0; dx < length; dx++)
 			{
@@ -285,7 +285,7 @@ public class LevelLogic : MonoBehaviour
 			}
 		}
 
-		for (int dy = 0; dy < 9; dy++)
+		for (int dy = 0; dy < (int)Niveau.Count; dy++)
 		{
 			for (int dx = 0; dx < length; dx++)
 			{
@@ -296,11 +296,11 @@ public class LevelLogic : MonoBehaviour
 					continue;
 				}
 			
-				for (int lrdy = 0; lrdy < (dy < 7 ? lref.Element.spanY : 1); lrdy++)
+				for (int lrdy = 0; lrdy < (dy < (int)Niveau.PlaneCount ? lref.Element.spanY : 1); lrdy++)
 				{
 					for (int lrdx = 0; lrdx < lref.Element.spanX; lrdx++)
 					{
-						if (lrdx + dx < length && lrdy + dy < 9)
+						if (lrdx + dx < length && lrdy + dy < (int)Niveau.Count)
 						{
 							elements[dy + lrdy, dx + lrdx] = new LevelElementReference()
 							                                 {
@@ -331,7 +331,7 @@ public class LevelLogic : MonoBehaviour
         // place.
         for (int i = length-1; i >= columnStart + columnSpan; i--)
         {
-            for (int j = 0; j < 9; j++)
+            for (int j = 0; j < (int)Niveau.Count; j++)
             {
             	if (j == (int)Niveau.PlaneCount)
             	{
@@ -365,7 +365,7 @@ public class LevelLogic : MonoBehaviour
     	// partly overlaps it is removed whole.
     	for (int i = columnStart; i < columnStart + columnSpan; i++)
     	{
-    		for (int j = 0; j < 9; j++)
+    		for (int j = 0; j < (int)Niveau.Count; j++)
     		{
     			if (j == (int)Niveau.PlaneCount)
     			{
@@ -376,14 +376,14 @@ public class LevelLogic : MonoBehaviour
     	
 				if (lref != null)
 				{
-					elements[(int)lref.StartY, lref.StartX] = null;
+					elements[lref.StartY, lref.StartX] = null;
 				}
 			}
 	    }
 
         for (int i = columnStart; i < length - columnSpan; i++)
         {
-            for (int j = 0; j < 9; j++)
+            for (int j = 0; j < (int)Niveau.Count; j++)
             {
             	if (j == (int)Niveau.PlaneCount)
             	{
@@ -456,7 +456,7 @@ public class LevelLogic : MonoBehaviour
         
         // Reading still goes by the stored count, so cell data stays aligned even when the count
         // differs.
-        if (niveaucount != 9)
+        if (niveaucount != (int)Niveau.Count)
         {
             Debug.LogWarning ("Anzahl an Niveaus hat sich verändert! Eventuell ist das Level kaputt.");
         }
@@ -572,7 +572,7 @@ public class LevelLogic : MonoBehaviour
         writePixel (pixels, ref px, (ushort) length);
         
         //Write niveau count
-        writePixel (pixels, ref px, (byte) 9);
+        writePixel (pixels, ref px, (byte) Niveau.Count);
         
         //Write goal
         writePixel (pixels, ref px, (ushort) goal);
@@ -580,7 +580,7 @@ public class LevelLogic : MonoBehaviour
         //Save niveau
         for (int i = 0; i < length; i++)
         {
-            for (int j = 0; j < 9; j++)
+            for (int j = 0; j < (int)Niveau.Count; j++)
             {
             	LevelElementReference lref = GetElementReference((Niveau) j, i);
                 
@@ -595,7 +595,7 @@ public class LevelLogic : MonoBehaviour
                 {
                     writePixel(pixels, ref px, (ushort) let_ids_of_name[lref.Element]);
                 
-                    if (j == 8)
+                    if (j == (int)Niveau.Item)
                     {
                     	writePixel(pixels, ref px, (ushort) (32768 + lref.ItemY * 1000));
                     }
@@ -660,10 +660,10 @@ public class LevelLogic : MonoBehaviour
     }
     private ushort readPixelUShort(Color32[] pixels, ref int position)
     {
-        byte lowerPart = pixels[position++].r;
-        byte upperPart = pixels[position++].r;
         // The first pixel read is the high byte, matching writePixel's order.
-        return (ushort) (lowerPart * TempTextureSize + upperPart);
+        byte upperPart = pixels[position++].r;
+        byte lowerPart = pixels[position++].r;
+        return (ushort) (upperPart * TempTextureSize + lowerPart);
     }
     private byte readPixelByte(Color32[] pixels, ref int position)
     {
