@@ -210,7 +210,7 @@ public class PlayerLogic : MonoBehaviour {
 			case PlayerState.Intro:
 				// Assumes a 2 second intro. Nothing here leaves Intro, so f keeps growing past 1
 				// and speed goes beyond endSpeed until another caller changes state.
-				float f = ((Time.time - startTime)) / 2f;
+				float f = (Time.time - startTime) / 2f;
 				speed = (1 - f) * introSpeed + f * endSpeed;
 				position.x += Time.deltaTime * speed;
 				break;
@@ -283,18 +283,18 @@ public class PlayerLogic : MonoBehaviour {
 		}
 		
 		if(state != PlayerState.Dead) {
-			// Row 6 is Floor. If the point under the feet does not carry or it kills, a point half
-			// a unit ahead is tried, so the hero does not drop at tile seams.
-			LevelElementReference colliding = getCollidingElement(position.x, 6);
+			// If the point under the feet does not carry or it kills, a point half a unit ahead is
+			// tried, so the hero does not drop at tile seams.
+			LevelElementReference colliding = getCollidingElement(position.x, (int)Niveau.Floor);
 			if(colliding == null || !colliding.Element.isCarrying || colliding.Element.isKilling)
-				colliding = getCollidingElement(position.x + 0.5f, 6);
+				colliding = getCollidingElement(position.x + 0.5f, (int)Niveau.Floor);
 			
-			LevelElementReference collidingObstacle3 = getCollidingElement(position.x + 0.2f, 5);
-			LevelElementReference collidingObstacle0 = getCollidingElement(position.x + 0.2f, 4);
+			LevelElementReference collidingFloorObstacle = getCollidingElement(position.x + 0.2f, (int)Niveau.FloorObstacle);
+			LevelElementReference collidingCeilingObstacle = getCollidingElement(position.x + 0.2f, (int)Niveau.CeilingObstacle0);
 			LevelElementReference collidingItem = null;
 			
 			// Sliding lowers the body that can touch items, from 1.1 to 0.75 units.
-			float playerCanItemWithoutColliding = state == PlayerState.Sliding ? 0.75f : 1.1f;
+			float itemReachHeight = state == PlayerState.Sliding ? 0.75f : 1.1f;
 			
 			// Samples positions from 0.7 units ahead back to about one frame's travel behind, so
 			// fast frames do not skip an item. The same item can be reported several times, so
@@ -302,14 +302,14 @@ public class PlayerLogic : MonoBehaviour {
 			for(float timing = 0.7f; timing > -Time.deltaTime * speed; timing -= JumpTimingToleranceSec)
 			{
 				// look at a few y positions along the player to avoid weird behaviour from trying to collide right at the border
-				for(float yOff = 0; yOff < playerCanItemWithoutColliding; yOff += (1 / 5f)) {
+				for(float yOff = 0; yOff < itemReachHeight; yOff += (1 / 5f)) {
 					collidingItem = getCollidingItemElement(position.x + timing, position.y + 2 - yOff);
 					if(collidingItem != null && OnItemCollected != null)
 						OnItemCollected(this, collidingItem);
 				}
 				
 				// also check touching the bottom of the item
-				collidingItem = getCollidingItemElement(position.x + timing, position.y + 2 - playerCanItemWithoutColliding);
+				collidingItem = getCollidingItemElement(position.x + timing, position.y + 2 - itemReachHeight);
 				if(collidingItem != null && OnItemCollected != null)
 					OnItemCollected(this, collidingItem);
 			}
@@ -346,17 +346,16 @@ public class PlayerLogic : MonoBehaviour {
 				}
 			}
 			
-			if(collidingObstacle3 != null && collidingObstacle3.Element.isKilling && !goalReached && !invincible) {
-				// Row 5 is FloorObstacle. It also hits a jump that is still less than one unit
-				// high.
+			if(collidingFloorObstacle != null && collidingFloorObstacle.Element.isKilling && !goalReached && !invincible) {
+				// A floor obstacle also hits a jump that is still less than one unit high.
 				if(state == PlayerState.Running || state == PlayerState.Sliding || (state == PlayerState.Jumping && position.y > -1)) {
 					HitLowObstacle();
 					return;
 				}
 			}
 			
-			if(collidingObstacle0 != null && collidingObstacle0.Element.isKilling && !goalReached && !invincible) {
-				// Row 4 is CeilingObstacle0. Sliding passes under it.
+			if(collidingCeilingObstacle != null && collidingCeilingObstacle.Element.isKilling && !goalReached && !invincible) {
+				// Sliding passes under a ceiling obstacle.
 				if(state == PlayerState.Running || state == PlayerState.Jumping) {
 					HitHighObstacle();
 					return;
