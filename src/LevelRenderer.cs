@@ -128,14 +128,14 @@ public class LevelRenderer : MonoBehaviour
     
     private void calculateLevelScreenRect()
     {
-    	float screenRatio = (float) Screen.width / (float) Screen.height;
+    	float screenRatio = (float) Screen.width / Screen.height;
         // Seven rows, each as tall in pixels as one tile is wide, so tiles keep a square pixel
         // shape at any screen ratio. For example, at 1920x1080 the result is 1080 * (1/15 * 1.778)
         // * 7 ≈ 896 px.
-        int levelWidth = (int) (Screen.height * (TileWidth * screenRatio) * 7);
+        int levelHeight = (int) (Screen.height * (TileWidth * screenRatio) * 7);
         int baseline = (int)(Screen.height * levelY * TileWidth*screenRatio);
 
-    	levelScreenRect = new Rect(0.0f, (float) (Screen.height - levelWidth + baseline), Screen.width, levelWidth);
+    	levelScreenRect = new Rect(0.0f, Screen.height - levelHeight + baseline, Screen.width, levelHeight);
     }
 
     // Update is called once per frame
@@ -201,7 +201,7 @@ public class LevelRenderer : MonoBehaviour
         GL.PushMatrix();
         GL.LoadOrtho();
         
-        //Backgound
+        //Background
         foreach (int tex in BackgroundTextureIDs)
         {
             drawBackground(tex);
@@ -234,15 +234,15 @@ public class LevelRenderer : MonoBehaviour
     {
     	float sx = scrollX + scrollXOffset;
     
-    	int logicaliXscroll = (int) sx;
-        float fractionXScroll = sx - logicaliXscroll;
+    	int logicalXScroll = (int) sx;
+        float fractionXScroll = sx - logicalXScroll;
         
 		transparentMaterial.mainTexture = textures[texIdx];
 		
         int ix = 0;
         while (ix < TilesPerScreenWidth + 1)
         {
-			LevelElementReference lref = logic.GetElementReference(Niveau.Item, ix + logicaliXscroll);
+			LevelElementReference lref = logic.GetElementReference(Niveau.Item, ix + logicalXScroll);
             if (lref == null)
             {
             	ix++;
@@ -255,9 +255,9 @@ public class LevelRenderer : MonoBehaviour
 			// An element whose origin lies left of the screen is shifted left by the part already
 			// scrolled past. For example, StartX 3, spanX 4 and scroll 5 give drawX = -2.
 			// Advancing ix by spanX then skips the cells the element covers, so it is drawn once.
-			if (lref.StartX < logicaliXscroll && ix == 0)
+			if (lref.StartX < logicalXScroll && ix == 0)
 			{
-				drawX = ix - (logicaliXscroll - lref.StartX) % le.spanX;
+				drawX = ix - (logicalXScroll - lref.StartX) % le.spanX;
 			}
 			
             if (le.textureId == texIdx)
@@ -316,15 +316,15 @@ public class LevelRenderer : MonoBehaviour
     {
     	float sx = scrollX + scrollXOffset;
     
-		int logicaliXscroll = (int)(sx / BackgroundFactor);
-        float fractionXScroll = sx / BackgroundFactor - logicaliXscroll;
+		int logicalXScroll = (int)(sx / BackgroundFactor);
+        float fractionXScroll = sx / BackgroundFactor - logicalXScroll;
         
 		opaqueMaterial.mainTexture = textures[texIdx];
         
         int ix = 0;
         while (ix < Mathf.CeilToInt(TilesPerScreenWidth) + 1)
         {
-			LevelElementReference lref = logic.GetElementReference(Niveau.PlaneCount, ix + logicaliXscroll);
+			LevelElementReference lref = logic.GetElementReference(Niveau.PlaneCount, ix + logicalXScroll);
             if (lref == null)
             {
             	ix++;
@@ -334,9 +334,9 @@ public class LevelRenderer : MonoBehaviour
 			LevelElement le = lref.Element;
 			
 			int drawX = ix;
-			if (lref.StartX < logicaliXscroll && ix == 0)
+			if (lref.StartX < logicalXScroll && ix == 0)
 			{
-				drawX = ix - (logicaliXscroll - lref.StartX) % le.spanX;
+				drawX = ix - (logicalXScroll - lref.StartX) % le.spanX;
 			}
 			
             if (le.textureId == texIdx)
@@ -360,17 +360,17 @@ public class LevelRenderer : MonoBehaviour
     {
     	float sx = scrollX + scrollXOffset;
     
-		int logicaliXscroll = (int) sx;
-        float fractionXScroll = sx - logicaliXscroll;
+		int logicalXScroll = (int) sx;
+        float fractionXScroll = sx - logicalXScroll;
 
         transparentMaterial.mainTexture = textures[texIdx];
 
-        for (int j = 0; j < 7; j++)
+        for (int j = 0; j < (int)Niveau.PlaneCount; j++)
         {
             int ix = 0;
             while (ix < TilesPerScreenWidth + 1)
             {
-				LevelElementReference lref = logic.GetElementReference((Niveau) j, ix + logicaliXscroll);
+				LevelElementReference lref = logic.GetElementReference((Niveau) j, ix + logicalXScroll);
                 if (lref == null)
                 {
                 	ix++;
@@ -388,9 +388,9 @@ public class LevelRenderer : MonoBehaviour
                 }
                 
                 int drawX = ix;
-                if (lref.StartX < logicaliXscroll && ix == 0)
+                if (lref.StartX < logicalXScroll && ix == 0)
                 {
-                	drawX = ix - (logicaliXscroll - lref.StartX) % le.spanX;
+                	drawX = ix - (logicalXScroll - lref.StartX) % le.spanX;
                 }
                 
                 if (le.textureId == texIdx)
