@@ -179,7 +179,7 @@ public class LevelEditorController : MonoBehaviour {
     private void setLevelLength(int newLength)
     {
         levelLogic.SetLevelLength(newLength);
-        levelLogic.SetGoal((int)(newLength - 15.0f - 1.0f));
+        levelLogic.SetGoal((int)(newLength - LevelRenderer.TilesPerScreenWidth - 1.0f));
     }
 
     private void SetTileElement()
@@ -268,8 +268,8 @@ public class LevelEditorController : MonoBehaviour {
 
         // 15 columns fill the view width of 1, so each column is 1/15. For example, a goal 3.5
         // columns right of the scroll position sits at 3.5/15 ≈ 0.233.
-        float goalX = (levelLogic.Goal - localX - remainder) * 1 / 15f;
-        float lengthX = (levelLogic.Length - localX - remainder) * 1 / 15f;
+        float goalX = (levelLogic.Goal - localX - remainder) / LevelRenderer.TilesPerScreenWidth;
+        float lengthX = (levelLogic.Length - localX - remainder) / LevelRenderer.TilesPerScreenWidth;
 
         GL.Begin(GL.LINES);
 
@@ -359,16 +359,16 @@ public class LevelEditorController : MonoBehaviour {
 
         // The background layer scrolls at one tenth of the foreground speed, so its scroll is
         // divided by 10 to match GetTile.
-        var startX = (tileX - (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? 10 : 1)) * (1 / 15f);
-        var startY = 1 - (tileY + 1) * (1 / 7f);
-        var sizeY = 1 / 7f;
-        var sizeX = 1 / 15f;
+        var startX = (tileX - (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? LevelRenderer.BackgroundFactor : 1)) * LevelRenderer.TileWidth;
+        var startY = 1 - (tileY + 1) * LevelRenderer.TileHeight;
+        var sizeY = LevelRenderer.TileHeight;
+        var sizeX = LevelRenderer.TileWidth;
         // Multi-tile elements grow upward from their anchor row, so startY drops by the extra
         // height.
         if(spanX > 1 || spanY > 1)
         {
             sizeY *= spanY;
-            startY -= sizeY - 1 / 7f;
+            startY -= sizeY - LevelRenderer.TileHeight;
             sizeX *= spanX;
         }
 
@@ -384,14 +384,14 @@ public class LevelEditorController : MonoBehaviour {
 
     private void DrawLevelElementAt(int tileX, int tileY, LevelElement le)
     {
-        var startX = (tileX - (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? 10 : 1)) * (1 / 15f);
-        var startY = 1 - (tileY + 1) * (1 / 7f);
-        var sizeY = 1 / 7f;
-        var sizeX = 1 / 15f;
+        var startX = (tileX - (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? LevelRenderer.BackgroundFactor : 1)) * LevelRenderer.TileWidth;
+        var startY = 1 - (tileY + 1) * LevelRenderer.TileHeight;
+        var sizeY = LevelRenderer.TileHeight;
+        var sizeX = LevelRenderer.TileWidth;
         if (selectedElement != null)
         {
             sizeY *= le.spanY;
-            startY -= sizeY - 1 / 7f;
+            startY -= sizeY - LevelRenderer.TileHeight;
             sizeX *= le.spanX;
         }
 
@@ -414,8 +414,8 @@ public class LevelEditorController : MonoBehaviour {
 
     private void DrawSelectedColumn()
     {
-        var startX = (selectedStartColumn - levelRenderer.scrollX - levelRenderer.scrollXOffset) * (1 / 15f);
-        var endX = (selectedEndColumn - levelRenderer.scrollX - levelRenderer.scrollXOffset) * (1 / 15f);
+        var startX = (selectedStartColumn - levelRenderer.scrollX - levelRenderer.scrollXOffset) * LevelRenderer.TileWidth;
+        var endX = (selectedEndColumn - levelRenderer.scrollX - levelRenderer.scrollXOffset) * LevelRenderer.TileWidth;
         var startY = 0f;
         var sizeY = 1f;
 
@@ -460,7 +460,7 @@ public class LevelEditorController : MonoBehaviour {
                 for (int y = 0; y < spanY; ++y)
                 {
                     var currentNiveau = (Niveau)((int)niveau + y);
-                    if ((int)currentNiveau >= 7)
+                    if ((int)currentNiveau >= (int)Niveau.PlaneCount)
                     {
                         continue;
                     }
@@ -722,14 +722,14 @@ public class LevelEditorController : MonoBehaviour {
         var tileX = levelRenderer.scrollX + levelRenderer.scrollXOffset;
         if(currentLayer == Layer.Background)
         {
-            tileX = (tileX) / 10;
+            tileX = tileX / LevelRenderer.BackgroundFactor;
         }
 
-        tileX += (x / Screen.width) / (1 / 15f);
+        tileX += (x / Screen.width) / LevelRenderer.TileWidth;
 
-        var tileY = (((levelRenderer.levelScreenRect.height - y) + levelRenderer.levelScreenRect.yMin) / levelRenderer.levelScreenRect.height)  / (1 / 7f);
+        var tileY = (((levelRenderer.levelScreenRect.height - y) + levelRenderer.levelScreenRect.yMin) / levelRenderer.levelScreenRect.height)  / LevelRenderer.TileHeight;
 
-        if (tileX < (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? 10 : 1))
+        if (tileX < (levelRenderer.scrollX + levelRenderer.scrollXOffset) / (currentLayer == Layer.Background ? LevelRenderer.BackgroundFactor : 1))
         {
             return null;
         }
