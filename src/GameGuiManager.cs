@@ -69,7 +69,7 @@ public class GameGuiManager : MonoBehaviour
 	private GuiElement menuButtonWin;
 
 	private ScalableTextureGuiContent fullScreenBorder;
-	private ScalableTextureGuiContent windowSreenBorder;
+	private ScalableTextureGuiContent windowScreenBorder;
 	
 	private int levelCollectedCrystals;
 	private int levelTotalCrystals;
@@ -399,18 +399,16 @@ public class GameGuiManager : MonoBehaviour
 		levelGoalCrystalsText.Content = new TextGuiContent {Font = currentFontLarge, FontData = currentFontDataLarge, Alignments = GuiTextAlignments.HorizontalCenter | GuiTextAlignments.Top, Text = string.Empty, TextSize = 1, Color = Color.white};
 		levelGoalScreen.AddChild(levelGoalCrystalsText);
 
-		// This button triggers retry, not continue. It is kept as retryButtonWin so that it can be
-		// hidden after the final level.
-		GuiElement continueButton = new GuiElement();
-		continueButton.Content = new TextureGuiContent {Texture = uiTexture, BorderMaterial = transparentMaterial, TexRect = new Rect(0.4f, 1f, 0.6f, -0.25f)};
-		continueButton.PositionRelParent = new Vector2(0.74f, 0.23f);
-		continueButton.SizeRelParent = new Vector2(0.4f, 0.25f);
-		continueButton.AlignmentPointLocal = new Vector2(0.5f, 0.5f);
-		continueButton.OnMouseDown += button_OnMouseDown;
-		continueButton.OnMouseUp += button_OnMouseUp;
-		continueButton.OnClicked += retry_OnClicked;
-		levelGoalScreen.AddChild(continueButton);
-		retryButtonWin = continueButton;
+		// Hidden with its text after the final level, like the menu button.
+		retryButtonWin = new GuiElement();
+		retryButtonWin.Content = new TextureGuiContent {Texture = uiTexture, BorderMaterial = transparentMaterial, TexRect = new Rect(0.4f, 1f, 0.6f, -0.25f)};
+		retryButtonWin.PositionRelParent = new Vector2(0.74f, 0.23f);
+		retryButtonWin.SizeRelParent = new Vector2(0.4f, 0.25f);
+		retryButtonWin.AlignmentPointLocal = new Vector2(0.5f, 0.5f);
+		retryButtonWin.OnMouseDown += button_OnMouseDown;
+		retryButtonWin.OnMouseUp += button_OnMouseUp;
+		retryButtonWin.OnClicked += retry_OnClicked;
+		levelGoalScreen.AddChild(retryButtonWin);
 
 		retryButtonTextWin = new GuiElement();
 		retryButtonTextWin.PositionRelParent = new Vector2(0.74f, 0.23f);
@@ -419,16 +417,15 @@ public class GameGuiManager : MonoBehaviour
 		retryButtonTextWin.Content = new TextGuiContent {Font = currentFontLarge, FontData = currentFontDataLarge, Alignments = GuiTextAlignments.Middle, Text = Localisation.GetLocaText("level/retry"), TextSize = 0.3f, Color = new Color(0.6f, 0.4f, 0.5f)};
 		levelGoalScreen.AddChild(retryButtonTextWin);
 
-		GuiElement mainMenuButton = new GuiElement();
-		mainMenuButton.Content = new TextureGuiContent {Texture = uiTexture, BorderMaterial = transparentMaterial, TexRect = new Rect(0.4f, 1f, 0.6f, -0.25f)};
-		mainMenuButton.PositionRelParent = new Vector2(0.26f, 0.23f);
-		mainMenuButton.SizeRelParent = new Vector2(0.4f, 0.25f);
-		mainMenuButton.AlignmentPointLocal = new Vector2(0.5f, 0.5f);
-		mainMenuButton.OnMouseDown += button_OnMouseDown;
-		mainMenuButton.OnMouseUp += button_OnMouseUp;
-		mainMenuButton.OnClicked += menu_OnClicked;
-		levelGoalScreen.AddChild(mainMenuButton);
-		menuButtonWin = mainMenuButton;
+		menuButtonWin = new GuiElement();
+		menuButtonWin.Content = new TextureGuiContent {Texture = uiTexture, BorderMaterial = transparentMaterial, TexRect = new Rect(0.4f, 1f, 0.6f, -0.25f)};
+		menuButtonWin.PositionRelParent = new Vector2(0.26f, 0.23f);
+		menuButtonWin.SizeRelParent = new Vector2(0.4f, 0.25f);
+		menuButtonWin.AlignmentPointLocal = new Vector2(0.5f, 0.5f);
+		menuButtonWin.OnMouseDown += button_OnMouseDown;
+		menuButtonWin.OnMouseUp += button_OnMouseUp;
+		menuButtonWin.OnClicked += menu_OnClicked;
+		levelGoalScreen.AddChild(menuButtonWin);
 
 		menuButtonTextWin = new GuiElement();
 		menuButtonTextWin.PositionRelParent = new Vector2(0.26f, 0.23f);
@@ -539,7 +536,7 @@ public class GameGuiManager : MonoBehaviour
 		
 		// Polls the left, right and middle mouse buttons. Down and up are both checked, so a press
 		// and a release in the same frame both reach the page.
-		for(int i=0; i<3; ++i)
+		for(int i=0; i<GuiElement.SupportedMouseButtons; ++i)
 		{
 			if(Input.GetMouseButtonDown(i))
 			{
