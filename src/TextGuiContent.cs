@@ -33,7 +33,7 @@ public class TextGuiContent : GuiContent
 
     
     private string[] textLines;
-    private float[] textLineLenghts;
+    private float[] textLineLengths;
 
     private Rect measureBounds; // no offset
     private Rect textDrawBounds; // bounds of text
@@ -90,7 +90,7 @@ public class TextGuiContent : GuiContent
     public TextGuiContent()
     {
         textLines = new string[0];
-        textLineLenghts = new float[0];
+        textLineLengths = new float[0];
         text = string.Empty;
     }
 
@@ -127,7 +127,7 @@ public class TextGuiContent : GuiContent
         // The bounds passed are the element's extent in font units, so wrapping happens in the
         // font's own coordinates.
         FontData.Measure(text, new Rect(0.0f, 0.0f, FontData.Height / TextSize * (scrWidth / scrHeight), FontData.Height / TextSize), 
-                         out textLines, out textLineLenghts, out measureBounds);
+                         out textLines, out textLineLengths, out measureBounds);
 
         textDrawBounds = new Rect();
 
@@ -210,7 +210,7 @@ public class TextGuiContent : GuiContent
             for (int lineIndex = 0; lineIndex < textLines.Length; ++lineIndex)
             {
                 string line = textLines[lineIndex];
-                float lineLen = textLineLenghts[lineIndex];
+                float lineLen = textLineLengths[lineIndex];
 
                 float xPos;
 
