@@ -532,8 +532,8 @@ public class LevelLogic : MonoBehaviour
     {
 		System.IO.FileStream _FileStream = System.IO.File.Open(Application.dataPath + filename, System.IO.FileMode.Create);
     
-        var encoder = texture.EncodeToPNG();
-        _FileStream.Write(encoder, 0, encoder.Length);
+        var png = texture.EncodeToPNG();
+        _FileStream.Write(png, 0, png.Length);
         _FileStream.Close();
     }
     
@@ -543,7 +543,7 @@ public class LevelLogic : MonoBehaviour
         
         String all_elements = String.Empty;
         int let_ids = 1;
-        Dictionary<LevelElement, int> let_ids_of_name = new Dictionary<LevelElement, int>();
+        Dictionary<LevelElement, int> let_ids_of_element = new Dictionary<LevelElement, int>();
 
         //Get all elements as string to be saved
         foreach (LevelElement le in LevelElement.GetAll().Values)
@@ -555,7 +555,7 @@ public class LevelLogic : MonoBehaviour
             all_elements += le.name;
             // Ids follow the enumeration order of all loaded elements. They are valid only
             // together with the name list written just below.
-            let_ids_of_name[le] = let_ids++;
+            let_ids_of_element[le] = let_ids++;
         }
         
 		byte[] str_content = System.Text.Encoding.UTF8.GetBytes(all_elements);
@@ -593,7 +593,7 @@ public class LevelLogic : MonoBehaviour
                 }
                 else
                 {
-                    writePixel(pixels, ref px, (ushort) let_ids_of_name[lref.Element]);
+                    writePixel(pixels, ref px, (ushort) let_ids_of_element[lref.Element]);
                 
                     if (j == (int)Niveau.Item)
                     {
@@ -637,8 +637,8 @@ public class LevelLogic : MonoBehaviour
         tex.SetPixels32 (pixels);
         
 		System.IO.FileStream _FileStream = System.IO.File.Open(fname, System.IO.FileMode.Create);
-        var encoder = tex.EncodeToPNG();
-        _FileStream.Write(encoder, 0, encoder.Length);
+        var png = tex.EncodeToPNG();
+        _FileStream.Write(png, 0, png.Length);
         _FileStream.Close();
         
         return fname;
